@@ -92,7 +92,7 @@ namespace PDFReportAgent
             return true;
         }
 
-        public void CreatePDFFile(string html, string[] strRptTitles)
+        public bool CreatePDFFile(string html, string[] strRptTitles)
         {
             m_sAllHtml = html + m_sAllHtml;
             LOG(string.Format("[CreatePDFFile][Info]Enter"));
@@ -169,8 +169,10 @@ namespace PDFReportAgent
             catch (Exception ex)
             {
                 LOG(string.Format("[CreatePDFFile][Error]Failed to save pdf file, ex={0}", ex.Message));
+                return false;
             }
             doc2.Clear();
+            return true;
 
         }
 
@@ -876,6 +878,7 @@ namespace PDFReportAgent
 
             if (nOutputCount != 0)
             {
+                Array.Resize(ref sAggregationTitleArray, nOutputCount);
                 bLastRet = PDFTransform(strHTMLAggregation, sAggregationTitleArray);
 
                 strHTMLAggregation = "";
@@ -885,10 +888,7 @@ namespace PDFReportAgent
             //Table of contents
             strHTML = m_rt.TableOfContents(Resource.GetString("LabelTableOfContents"), sTitleArray);
 
-            CreatePDFFile(strHTML, sTitleArray);
-
-
-            return true;
+            return CreatePDFFile(strHTML, sTitleArray);
 
            }
 
@@ -905,8 +905,9 @@ namespace PDFReportAgent
                 xNode.InnerText = m_sOutputFile;
                 xd.Save(sOutXmlFile);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LOG(string.Format("[GenerateResult][Error]Failed to write result xml, ex={0}", ex.Message));
             }            
         }
 

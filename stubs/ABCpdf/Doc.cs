@@ -73,10 +73,6 @@ namespace WebSupergoo.ABCpdf8
         //"A\B" adds B under the last top-level bookmark titled A
         public void AddBookmark(string path, bool open)
         {
-            if (path == null)
-            {
-                return;
-            }
             string[] sTitles = path.Split('\\');
             Bookmark bmParent = m_bookmark;
             for (int i = 0; i < sTitles.Length - 1; i++)

@@ -179,6 +179,26 @@ namespace PDFReportAgent.Tests
             Assert.Contains("[CheckRelatedTools][Error] Can not find netchartdir.dll", File.ReadAllText(Path.Combine(sBin, "ReportAgent.log")));
         }
 
+        [Fact]
+        public void ResultXml_NotMarkedDoneWithoutAPdf_AndAFailureToWriteItIsLogged()
+        {
+            string sFolder = NewFolder("100");
+            Directory.Delete(Path.Combine(sFolder, "out"), true);
+
+            RunAgent(s_sExe, sFolder, "/input:param.xml /outxml:result.xml");
+
+            Assert.False(File.Exists(Path.Combine(sFolder, "result.xml")));
+
+            sFolder = NewFolder("100");
+            string sLog = Path.Combine(s_sBin, "ReportAgent.log");
+            long nLogLength = new FileInfo(sLog).Length;
+
+            RunAgent(s_sExe, sFolder, "/input:param.xml");
+
+            Assert.True(File.Exists(Path.Combine(sFolder, "out", "1001.pdf")));
+            Assert.Contains("[GenerateResult][Error]", File.ReadAllText(sLog).Substring((int)nLogLength));
+        }
+
         [Theory]
         [InlineData("101", new[] { "Top 5 Desktops with Virus Detections" })]
         [InlineData("750", new[] { "HIPS Recommended Policies Violated - Most Recent 10 Days", "Top 10 Computers with HIPS Violations" })]
