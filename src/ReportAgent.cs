@@ -293,9 +293,9 @@ namespace PDFReportAgent
             table[2].sData = "percentage";
 
             string sHtml = m_rt.SummaryX(@"tb_virusSummary", Resource.GetString("VirusRptTitle"), table);
-            string[] sTiTle = new string[1];
-            sTiTle[0] = Resource.GetString("VirusRptTitle");
-            PDFTransform(sHtml, sTiTle, false);
+            string[] sTitle = new string[1];
+            sTitle[0] = Resource.GetString("VirusRptTitle");
+            PDFTransform(sHtml, sTitle, false);
         }
 
         private bool ReportProcess()
