@@ -6,7 +6,7 @@ namespace PDFReportAgent
 
     struct TableItem
     {
-        public string sName;    // Table Name
-        public string sData;    // Table Title
+        public string sName;    // Column heading
+        public string sData;    // Column name in the data table
     }
 }
